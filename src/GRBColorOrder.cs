@@ -1,0 +1,8 @@
+namespace SplashEncoder
+{
+    public enum GRBColorOrder
+    {
+        GRB,
+        RGB
+    }
+}

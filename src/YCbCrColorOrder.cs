@@ -1,0 +1,11 @@
+namespace SplashEncoder
+{
+    /// <summary>
+    /// The header's chroma order byte.
+    /// </summary>
+    public enum YCbCrColorOrder
+    {
+        YCbCr,
+        YCrCb
+    }
+}

@@ -170,9 +170,8 @@ namespace SplashEncoder
 
             if (Inputs.ImageFormat == ImageFormat_TI.GRB)
             {
-                // The compressed data is kept unless the encoded byte count, turned into pixels,
-                // exceeds the pixel count; the luma/chroma case doubles the count because each
-                // stored unit holds two pixels.
+                // The compressed data is kept unless the encoded byte count, turned into pixel
+                // units, exceeds the unit count; for luma/chroma both count pairs.
                 if (!(Image.NumberOfPixels < (EncodedPixelData.Count / BytesPerPixelUnit)))
                 {
                     return true;
@@ -180,7 +179,7 @@ namespace SplashEncoder
             }
             else
             {
-                if (!(Image.NumberOfPixels < ((EncodedPixelData.Count * 2) / BytesPerPixelUnit)))
+                if (!(Image.NumberOfPixels < (EncodedPixelData.Count / BytesPerPixelUnit)))
                 {
                     return true;
                 }

@@ -100,6 +100,17 @@ namespace SplashEncoder.Tests
         }
 
         [Fact]
+        public void RLE2KeepsLumaChromaDataThatShrinksByLessThanHalf()
+        {
+            // Row 0 is a literal block of two pairs (10 bytes), row 1 copies it (2 bytes): 12 of 16.
+            var File = Encode(4, 2, (X, Y) => Noise(X, 0), "YCbCr", "RLE2", "GRB", "YCbCr");
+
+            AssertHeader(File, 4, 2, 0, 1, 1);
+            Assert.Equal(new byte[] { 0x01, 2 }, File.Skip(15).Take(2));
+            Assert.Equal(new byte[] { 0x00, 2 }, File.Skip(25));
+        }
+
+        [Fact]
         public void StartRejectsWrongArgumentCountAndMissingInput()
         {
             var Error = new StringWriter();

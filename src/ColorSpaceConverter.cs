@@ -171,6 +171,8 @@ namespace SplashEncoder
                     DataPointer += 4;
                 }
             }
+
+            Input.UnlockBits(InputData);
         }
     }
 }

@@ -25,7 +25,7 @@ namespace SplashEncoder
             {
                 // Conversion must run before pairing, because pairing reads YCbCrPixelData and
                 // would fail on the loaded pixels.
-                ConvertRGBToYCbYr();
+                ConvertRGBToYCbCr();
                 CreatePixelPairs();
             }
         }
@@ -40,7 +40,7 @@ namespace SplashEncoder
             }
         }
 
-        private void ConvertRGBToYCbYr()
+        private void ConvertRGBToYCbCr()
         {
             // Pairing needs an even width, so an odd width gets one extra column; OrigWidth keeps
             // the real width for the header.

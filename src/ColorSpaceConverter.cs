@@ -142,10 +142,10 @@ namespace SplashEncoder
             Output = ImageCopy;
         }
 
-        private unsafe void LoadGRBPixelData(Bitmap Input, GRBColorOrder ColorOrder)
+        private unsafe void LoadGRBPixelData(Bitmap InputBitmap, GRBColorOrder ColorOrder)
         {
-            var Width = Input.Width;
-            var Height = Input.Height;
+            var Width = InputBitmap.Width;
+            var Height = InputBitmap.Height;
 
             Output = new SplashImage(Height, Width);
             Output.OrigWidth = Width;
@@ -153,7 +153,7 @@ namespace SplashEncoder
             // Locked as 32 bits per pixel so each pixel is exactly 4 bytes; the pointer walk
             // assumes no row padding, which holds because every row is a whole number of 4-byte
             // pixels.
-            var InputData = Input.LockBits(new Rectangle(0, 0, Width, Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
+            var InputData = InputBitmap.LockBits(new Rectangle(0, 0, Width, Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
             var DataPointer = (byte*)InputData.Scan0;
 
             for (int Y = 0; Y < Height; Y++)
@@ -172,7 +172,7 @@ namespace SplashEncoder
                 }
             }
 
-            Input.UnlockBits(InputData);
+            InputBitmap.UnlockBits(InputData);
         }
     }
 }

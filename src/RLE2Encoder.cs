@@ -191,7 +191,7 @@ namespace SplashEncoder
 
         private List<byte> RunRLECompression()
         {
-            for (int Y = 0, YMax = Image.Height; Y < YMax; Y++)
+            for (int Y = 0; Y < Image.Height; Y++)
             {
                 EncodedPixelData.AddRange(CompressRow(Y));
             }
